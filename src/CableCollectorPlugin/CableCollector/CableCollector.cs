@@ -32,6 +32,7 @@ namespace Torritix.TechHub.Plugins
         /// <param name="agent">the agent</param>
         public CableCollector(IAgent agent) : base(LogId)
         {
+            _agent = agent;
         }
 
         /// <summary>
