@@ -33,22 +33,19 @@ namespace Torritix.TechHub.Common
 
 namespace Torritix.TechHub.Common.Attributes
 {
-    [AttributeUsage(AttributeTargets.Class)]
-    public class DtpPluginAttribute(string id, string name, string description) : Attribute
+    public class DtpPluginAttribute : Attribute
     {
-        public string Id => id;
-        public string Name => name;
-        public string Description => description;
+        public DtpPluginAttribute(string id, string name, string description)
+        {
+        }
     }
 
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class PluginRequiresAttribute : Attribute
     {
         public string Id { get; set; } = "";
         public string Version { get; set; } = "";
     }
 
-    [AttributeUsage(AttributeTargets.Method)]
     public class CollectionMethodAttribute : Attribute
     {
     }
