@@ -166,7 +166,7 @@ namespace Torritix.TechHub.Plugins
         {
             var currentBitSet = PaidResultsFlags;
             var historyBitSet = PaidHistoryResultsFlags;
-            if (_paidSupportedFlags == null || _paidSupportedFlags == null || _paidBlockedFlags == null || _paidBlockedFlags == null || currentBitSet == null || currentBitSet == null || historyBitSet == null || historyBitSet == null)
+            if (_paidSupportedFlags == null || _paidBlockedFlags == null || currentBitSet == null || historyBitSet == null)
             {
                 return CableState.Error;
             }

@@ -60,7 +60,6 @@ namespace Torritix.TechHub.Plugins
                 };
 
                 if (info.Info.CurrentState != CableState.Error && info.Info.HistoryState != CableState.Error &&
-                    info.Info.CurrentState != CableState.Error && info.Info.HistoryState != CableState.Error &&
                     info.Info.CurrentState != CableState.Absent)
                 {
                     result.Add(info);
