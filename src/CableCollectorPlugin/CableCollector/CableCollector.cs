@@ -85,7 +85,7 @@ namespace Torritix.TechHub.Plugins
             var cps = _agent.PluginManager.FindPluginsByType<ICommonPlatformServices>().FirstOrDefault();
             if (cps == null)
             {
-                throw new UnavailablePluginDependencyException($"ICommonPlatformServices is not ready - the CPS cannot be resolved.");
+                throw new UnavailablePluginDependencyException("ICommonPlatformServices is not ready - the CPS cannot be resolved.");
             }
             return new CableInfoRetriever(_log, cps);
         }
